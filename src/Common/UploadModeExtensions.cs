@@ -26,7 +26,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Common
             //select upload mode from form
             IEnumerable<int> selected_indexes;
             if (context.FormTools.ShowChooseFromListForm("Choose Upload mode", "",
-                    display_descriptions, null, false, out selected_indexes) == Sdk.ActionResult.Success)
+                    display_descriptions, null, false, out selected_indexes) == Sdk::ActionResult.Success)
             {
                 // Only the first index is used, since multi-select is off.
                 var selected_index = selected_indexes.First();
@@ -36,7 +36,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Common
             return null;
         }
 
-        public static string PickUploadModeName(Sdk::IContext context)
+        public static string PickUploadModeName(this Sdk::IContext context)
         {
             var mode = PickUploadMode(context);
             if (mode == null) return null;

@@ -1,5 +1,3 @@
-using PriraTor.Connectors.Sdk.Common.Exceptions;
-using PriraTor.Connectors.Sdk.Common.Logging;
 using System.Net.Http;
 
 namespace PriraTor.Connectors.FentaRen.QuaviZo.Library

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using PriraTor.Connectors.FentaRen.QuaviZo.UI.Utils.ViewModels;
 using PriraTor.Connectors.Sdk.Client;
 using PriraTor.Connectors.Sdk.Client.Tools;
 using PriraTor.Connectors.Sdk.UI.BrowseWindow.Presenters;
@@ -15,7 +14,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.UI
         /// Returns the dialog result unchanged; value_out is set only when the result is true and
         /// the selection is one of the four item kinds.
         /// </summary>
-        public static bool? ShowBrowseWindow<TBrowseWindowPresenter, TReturnType>(TBrowseWindowPresenter browse_window_presenter,
+        public static bool? ShowBrowseWindow<TBrowseWindowPresenter, TReturnType>(this TBrowseWindowPresenter browse_window_presenter,
             IContext context,
             ISetting position, 
             out TReturnType value_out) where TBrowseWindowPresenter : BrowseWindowPresenter

@@ -8,7 +8,6 @@ using PriraTor.Connectors.Sdk.UI.BrowseWindow.Presenters;
 using PriraTor.Connectors.Sdk.UI.BrowseWindow.ViewModels;
 using PriraTor.Connectors.Sdk.UI.Shared.Common;
 using PriraTor.Connectors.FentaRen.QuaviZo.Library.Models.Read;
-using PriraTor.Connectors.FentaRen.QuaviZo.Library.Models.Write;
 using System.Windows;
 using PriraTor.Connectors.Sdk.Core;
 

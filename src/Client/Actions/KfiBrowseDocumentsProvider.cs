@@ -7,7 +7,6 @@ using PriraTor.Connectors.Sdk.Common;
 using PriraTor.Connectors.Sdk.Core;
 using PriraTor.Connectors.Sdk.UI.BrowseWindow;
 using PriraTor.Connectors.Sdk.UI.BrowseWindow.Presenters;
-using PriraTor.UI.Wpf;
 
 
 namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions

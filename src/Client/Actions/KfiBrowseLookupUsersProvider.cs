@@ -7,7 +7,6 @@ using PriraTor.Connectors.FentaRen.QuaviZo.UI;
 using PriraTor.Connectors.Sdk.Client;
 using PriraTor.Connectors.Sdk.Client.Actions;
 using PriraTor.Connectors.Sdk.Core;
-using PriraTor.UI.Wpf;
 
 
 namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
