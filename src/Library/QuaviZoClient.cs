@@ -117,7 +117,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 
         public Task<ClientResult<User>> GetUserByEmailAsync(string email_address)
         {
-            return GetAsync<User>(Url("api/users/email/" + Escape(email_address)));
+            return GetAsync<User>(Url("api/emails/" + Escape(email_address)));
         }
 
         public Task<ClientResult<List<Group>>> GetGroupsAsync(string query = "", int max_results = 0)
