@@ -43,6 +43,8 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client
             // All providers get this connector so they share the session cache and settings
             // handling.
             actions.RegsiterType<Sdk::Actions.IJobImportDocument, Actions.JobImportDocumentProvider>(() => new Actions.JobImportDocumentProvider(this));
+            actions.RegsiterType<Sdk::Actions.IJobImportDocuments, Actions.JobImportDocumentsProvider>(() => new Actions.JobImportDocumentsProvider(this));
+            actions.RegsiterType<Sdk::Actions.IRoutingImportDocuments, Actions.RoutingImportDocumentsProvider>(() => new Actions.RoutingImportDocumentsProvider(this));
 
             actions.RegsiterType<Sdk::Actions.IKfiBrowse, Actions.KfiBrowseFoldersProvider>(() => new Actions.KfiBrowseFoldersProvider(this));
             actions.RegsiterType<Sdk::Actions.IKfiBrowse, Actions.KfiBrowseDocumentsProvider>(() => new Actions.KfiBrowseDocumentsProvider(this));
@@ -51,6 +53,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client
             actions.RegsiterType<Sdk::Actions.IKfiBrowse, Actions.KfiBrowseLookupDocumentTypesProvider>(() => new Actions.KfiBrowseLookupDocumentTypesProvider(this));
             actions.RegsiterType<Sdk::Actions.IKfiBrowse, Actions.KfiBrowseLookupStatusesProvider>(() => new Actions.KfiBrowseLookupStatusesProvider(this));
             actions.RegsiterType<Sdk::Actions.IKfiBrowse, Actions.KfiBrowseLookupUsersProvider>(() => new Actions.KfiBrowseLookupUsersProvider(this));
+            actions.RegsiterType<Sdk::Actions.IKfiBrowse, Actions.KfiBrowseUploadModeProvider>(() => new Actions.KfiBrowseUploadModeProvider(this));
 
             actions.RegsiterType<Sdk::Actions.IUploadDocument, Actions.UploadDocumentProvider>(() => new Actions.UploadDocumentProvider(this));
         }

@@ -43,8 +43,8 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.UI
         { }
 
         /// <summary>
-        /// Folders use RecId as their Id. GetDataAsync passes that Id to GetFoldersAsync to list
-        /// the children.
+        /// Folders use RecId as their Id. GetDataAsync passes that Id to GetFolderChildrenAsync to
+        /// list the children.
         /// </summary>
         public override void Initialise()
         {
@@ -195,7 +195,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.UI
 
             try
             {
-                var allowRecords = PermittedSelection.Contains(BrowseTypes.RECORD);
+                var allowRecords = PermittedSelection.Contains(BrowseTypes.RECORD) || PermittedSelection.Contains(BrowseTypes.ATTACHMENT);
 
                 // If the requested object is the Root folder,
                 // # get the list of top level Folder objects.
@@ -212,12 +212,11 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.UI
                     values = result.Value.Select(x => FromObject(x)).Where(x => x != null).ToList();
                 }
                 // If the requested object is a Folder,
-                // # get the list of child Folder objects.
+                // # get the list of child Folder objects, and its Records when records
+                // # or their attachments may be selected.
                 else if (browse_item is QuaviZoViewerItemFolder folder_item)
                 {
-                    // The same folder class is used to represent all folders,
-                    // therefore we can reuse the same method to get this folders children.
-                    var result = await Client.GetFoldersAsync(folder_item.Id).ConfigureAwait(false);
+                    var result = await Client.GetFolderChildrenAsync(folder_item.Id, allowRecords).ConfigureAwait(false);
                     ThrowIfFailed(result);
                     values = result.Value.Select(x => FromObject(x)).Where(x => x != null).ToList();
                 }
