@@ -184,10 +184,15 @@ namespace PriraTor.Connectors.Sdk.UI.BrowseWindow.Presenters
             _page = new Page { Path = path, Items = path.Count == 0 ? new List<IViewerItem>() : await Mediator.GetDataAsync(path.Last()).ConfigureAwait(false) };
         }
 
+        /// <summary>
+        /// Opens a container below the current one, or one on the path to it.
+        /// </summary>
         public async Task OpenAsync(IViewerItem container)
         {
             var items = await Mediator.GetDataAsync(container).ConfigureAwait(false);
-            Show(new Page { Path = _page.Path.Concat(new[] { container }).ToList(), Items = items });
+            var index = _page.Path.IndexOf(container);
+            var path = index < 0 ? _page.Path.Concat(new[] { container }) : _page.Path.Take(index + 1);
+            Show(new Page { Path = path.ToList(), Items = items });
         }
 
         /// <summary>

@@ -65,13 +65,13 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions
 
 				context.LogDebugMessage(LogLevel.DEBUG, "Getting document by id '" + node_id + "'");
 				var temp_path = System.IO.Path.GetTempPath();
-				// The client writes the file into the temp folder and returns only its file name,
-				// which is joined to temp_path below.
+				// The client writes the file into the temp folder and returns its path, whose file
+				// name is joined to temp_path below.
 				var download_file_response = await client.DownloadFileAsync(node_id, temp_path).ConfigureAwait(false);
 				if (!download_file_response.Success)
 					return new GetContentStreamResult(StatusCodes.AUTHORISATION_FAILED, download_file_response.ErrorMessage);
 
-				var download_filename = download_file_response.Value;
+				var download_filename = System.IO.Path.GetFileName(download_file_response.Value);
 
 				var download_file_path = System.IO.Path.Combine(temp_path, download_filename);
 
