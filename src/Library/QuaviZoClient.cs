@@ -81,11 +81,10 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
         }
 
         /// <summary>
-        /// Drops the connection; later calls fail.
+        /// Cancels what is pending and drops the connection; later calls fail.
         /// </summary>
         public void Disconnect()
         {
-            _http_client.CancelPendingRequests();
             _http_client.Dispose();
         }
 

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Host;
+using PriraTor.Connectors.FentaRen.QuaviZo.Library;
+using QuaviZoServer;
+using Xunit;
+
+namespace QuaviZo.Tests
+{
+    /// <summary>
+    /// A test with its own QuaviZo stand-in on a free loopback port and its own folder.
+    /// </summary>
+    public abstract class StandIn : IDisposable
+    {
+        protected readonly QuaviZoService Service;
+        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "quavizo-" + Guid.NewGuid().ToString("N"));
+
+        protected StandIn()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Service = new QuaviZoService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), port);
+            Service.Start();
+            Directory.CreateDirectory(Folder);
+        }
+
+        public void Dispose()
+        {
+            Service.Dispose();
+            Directory.Delete(Folder, true);
+        }
+
+        protected string Connection(string secret = "quavizo-secret") => $"ServiceUrl={Service.Url}\nClientSecret={secret}\nUsername=jdoe\n";
+
+        /// <summary>
+        /// Runs the host stand-in with these settings after the connection's, and these answers
+        /// typed at its prompts; returns what it printed.
+        /// </summary>
+        protected string RunHost(string settings, string answers, params string[] args)
+        {
+            var file = Path.Combine(Folder, "settings.txt");
+            File.WriteAllText(file, settings.Contains("ServiceUrl=") ? settings : Connection() + settings);
+            var output = new StringWriter();
+            Host.Program.Run(new[] { file }.Concat(args).ToArray(), new StringReader(answers), output);
+            return output.ToString();
+        }
+
+        protected string NewFile(string name, string content)
+        {
+            var path = Path.Combine(Folder, name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        /// <summary>
+        /// The client that the desktop connector creates.
+        /// </summary>
+        protected IQuaviZoClient Client(TextWriter output = null, string settings = null)
+        {
+            var connector = new PriraTor.Connectors.FentaRen.QuaviZo.Client.Connector();
+            var context = new ConsoleContext(new StringReader(""), output ?? TextWriter.Null);
+            ((PriraTor.Connectors.Sdk.Client.IConnector)connector).Load(context);
+            var values = (settings ?? Connection()).Split('\n').Where(x => x.Contains("=")).ToDictionary(x => x.Split('=')[0], x => x.Substring(x.IndexOf('=') + 1));
+            var connection = new HostSettings(values, "");
+            connector.SettingDefinitions(context, connection);
+            Assert.True(connector.CreateClient(context, connection, out var client));
+            return client;
+        }
+    }
+}
