@@ -111,12 +111,12 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 
         public Task<ClientResult<User>> GetUserAsync(string user_id)
         {
-            return GetAsync<User>(Url("api/users/" + Escape(user_id)));
+            return GetAsync<User>("api/users/" + Escape(user_id));
         }
 
         public Task<ClientResult<User>> GetUserByEmailAsync(string email_address)
         {
-            return GetAsync<User>(Url("api/emails/" + Escape(email_address)));
+            return GetAsync<User>("api/emails/" + Escape(email_address));
         }
 
         public Task<ClientResult<List<Group>>> GetGroupsAsync(string query = "", int max_results = 0)
@@ -126,7 +126,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 
         public Task<ClientResult<List<string>>> GetGroupsMembersEmailsAsync(string group_id)
         {
-            return GetAsync<List<string>>(Url("api/groups/" + Escape(group_id) + "/emails"));
+            return GetAsync<List<string>>("api/groups/" + Escape(group_id) + "/emails");
         }
 
         public Task<ClientResult<List<Role>>> GetRolesAsync(string query = "", int max_results = 0)
@@ -136,7 +136,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 
         public Task<ClientResult<Role>> GetRoleByIdAsync(string role_id)
         {
-            return GetAsync<Role>(Url("api/roles/" + Escape(role_id)));
+            return GetAsync<Role>("api/roles/" + Escape(role_id));
         }
 
         public Task<ClientResult<List<Security>>> GetSecuritiesAsync(string query, string role_filter = "", int max_results = 0)
@@ -198,7 +198,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
         {
             if (string.IsNullOrEmpty(folder_id))
                 return Task.FromResult(ClientResult<Folder>.Error("No folder id given"));
-            return GetAsync<Folder>(Url("api/folders/" + Escape(folder_id)));
+            return GetAsync<Folder>("api/folders/" + Escape(folder_id));
         }
 
         public async Task<ClientResult<List<IFolderChildren>>> GetFolderChildrenAsync(string folder_id, bool browsing_files = true)
@@ -239,12 +239,12 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 
         public Task<ClientResult<Record>> GetRecordAsync(string record_id)
         {
-            return GetAsync<Record>(Url("api/records/" + Escape(record_id)));
+            return GetAsync<Record>("api/records/" + Escape(record_id));
         }
 
         public Task<ClientResult<List<Attachment>>> GetAttachmentsAsync(string record_id)
         {
-            return GetAsync<List<Attachment>>(Url("api/records/" + Escape(record_id) + "/attachments"));
+            return GetAsync<List<Attachment>>("api/records/" + Escape(record_id) + "/attachments");
         }
 
         #endregion
@@ -258,7 +258,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
         {
             try
             {
-                using (var response = await _http_client.GetAsync(Url("api/files/" + Escape(file_id))).ConfigureAwait(false))
+                using (var response = await _http_client.GetAsync("api/files/" + Escape(file_id)).ConfigureAwait(false))
                 {
                     if (!response.IsSuccessStatusCode)
                         return ClientResult<string>.Error(await ReadErrorAsync(response).ConfigureAwait(false));
@@ -315,7 +315,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 
                 if (delete_patterns.Any(p => p.IsMatch(record.Name ?? "")))
                 {
-                    var deleted = await SendAsync<string>(new HttpRequestMessage(HttpMethod.Delete, Url("api/records/" + Escape(record.RecId)))).ConfigureAwait(false);
+                    var deleted = await SendAsync<string>(new HttpRequestMessage(HttpMethod.Delete, "api/records/" + Escape(record.RecId))).ConfigureAwait(false);
                     if (!deleted.Success)
                         return ClientResult<IList<string>>.Error(deleted);
                 }

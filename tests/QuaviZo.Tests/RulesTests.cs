@@ -155,8 +155,7 @@ namespace QuaviZo.Tests
         private IQuaviZoClient ServiceClient(ClientAuthorisation authorisation)
         {
             var connector = new PriraTor.Connectors.FentaRen.QuaviZo.Service.Connector();
-            var values = Connection().Split('\n').Where(x => x.Contains("=")).ToDictionary(x => x.Split('=')[0], x => x.Substring(x.IndexOf('=') + 1));
-            var settings = new Host.HostSettings(values, "");
+            var settings = new Host.HostSettings(Values(Connection()), "");
             var context = new Host.ConsoleContext(new StringReader(""), TextWriter.Null);
             connector.SettingDefinitions(context, settings);
             connector.CreateClient(context, settings, authorisation, out var client);

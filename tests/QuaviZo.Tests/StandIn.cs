@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -57,6 +58,11 @@ namespace QuaviZo.Tests
             return path;
         }
 
+        protected static Dictionary<string, string> Values(string settings)
+        {
+            return settings.Split('\n').Where(x => x.Contains("=")).ToDictionary(x => x.Split('=')[0], x => x.Substring(x.IndexOf('=') + 1));
+        }
+
         /// <summary>
         /// The client that the desktop connector creates.
         /// </summary>
@@ -65,8 +71,7 @@ namespace QuaviZo.Tests
             var connector = new PriraTor.Connectors.FentaRen.QuaviZo.Client.Connector();
             var context = new ConsoleContext(new StringReader(""), output ?? TextWriter.Null);
             ((PriraTor.Connectors.Sdk.Client.IConnector)connector).Load(context);
-            var values = (settings ?? Connection()).Split('\n').Where(x => x.Contains("=")).ToDictionary(x => x.Split('=')[0], x => x.Substring(x.IndexOf('=') + 1));
-            var connection = new HostSettings(values, "");
+            var connection = new HostSettings(Values(settings ?? Connection()), "");
             connector.SettingDefinitions(context, connection);
             Assert.True(connector.CreateClient(context, connection, out var client));
             return client;
