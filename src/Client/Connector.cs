@@ -95,8 +95,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client
 
         /// <summary>
         /// Builds an OAuth password-grant handler against ServiceUrl + "oauth/token". Session data
-        /// is reused per ClientId, so two setups with the same client id but different users share
-        /// one session entry.
+        /// is reused per service URL, client id and username, so each setup keeps its own tokens.
         /// </summary>
         internal lib::OAuthAuthenticationHandler CreateOAuthAuthenticationHandler(Sdk::IContext context, Settings settings)
         {
@@ -108,14 +107,14 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client
             };
 
             Sdklib::SessionData session_data;
-            // Keyed by client id only, not by username or service URL.
-            if (_sessions.TryGetValue(oc.ClientId, out session_data))
+            var session_key = $"{settings.ServiceUrl}|{settings.ClientId}|{settings.Username}";
+            if (_sessions.TryGetValue(session_key, out session_data))
                 context.LogDebugMessage(SdkCore::LogLevel.Debug, $"Found existing session data: ClientId='{settings.ClientId}'");
             else
             {
                 context.LogDebugMessage(SdkCore::LogLevel.Debug, $"Creating new session data: ClientId='{settings.ClientId}'");
                 session_data = new Sdklib::SessionData(oc, null);
-                _sessions.Add(settings.ClientId, session_data);
+                _sessions.Add(session_key, session_data);
             }
 
             // Checked after the session is cached, so a background call still adds an entry before

@@ -294,7 +294,7 @@ namespace QuaviZoServer
             var record = metadata_part == null ? new JObject() : JObject.Parse(metadata_part.ReadAsStringAsync().Result);
 
             var folders = new JArray();
-            foreach (var reference in (record["folders"] as JArray ?? new JArray()).Select(x => (string)x["folder"]).Where(x => !string.IsNullOrEmpty(x)))
+            foreach (var reference in (record["folders"] as JArray ?? new JArray()).Select(x => (string)x["folder"]))
             {
                 var folder = FindFolder(reference);
                 if (folder == null) return Error(400, "BAD_REQUEST", $"Folder {reference} not found");

@@ -106,6 +106,10 @@ namespace QuaviZo.Tests
             Assert.Equal("F2", record.ParentRecId);
             Assert.Equal("INT", record.DocType);
             Assert.Equal(new System.DateTime(2026, 12, 1), record.ReceivedDate);
+            Assert.Null(record.Owners);
+
+            Assert.Contains("Reference DOCID (Text) = R1002", RunHost("", "", "desktop", "UploadDocument", "run", file));
+            Assert.Null(Client().GetRecordAsync("R1002").Result.Value.ParentRecId);
         }
 
         [Fact]

@@ -21,6 +21,7 @@ namespace QuaviZo.Tests
 
             Assert.Equal("Hello, John Doe", client.HelloAsync().Result.Value);
             Assert.True(client.IsConnected);
+            Assert.Equal("Hello, Anna Smith", Client(settings: Connection().Replace("jdoe", "asmith")).HelloAsync().Result.Value);
             client.LogException(LogLevel.Error, new Exception("boom"));
             Assert.Contains("Logged exception: boom", output.ToString());
             string logged = null;

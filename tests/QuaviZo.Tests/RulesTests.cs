@@ -94,13 +94,13 @@ namespace QuaviZo.Tests
         [Fact]
         public void Service_errors_come_back_as_error_results_with_the_services_message()
         {
+            Assert.Equal("The client id or secret is not valid.", Client(null, Connection("wrong")).HelloAsync().Result.ErrorMessage);
             var client = Client();
 
             Assert.Equal("Folder XX not found", client.GetFolderAsync("XX").Result.ErrorMessage);
             Assert.False(client.GetFolderAsync(null).Result.Success);
             var upload = client.UploadFileAsync(NewFile("a.txt", "a"), new PriraTor.Connectors.FentaRen.QuaviZo.Library.Models.Create.Record { Folders = new List<UploadFolderReference> { new UploadFolderReference { Value = "NOPE" } } }).Result;
             Assert.Equal("Folder NOPE not found", upload.ErrorMessage);
-            Assert.Equal("The client id or secret is not valid.", Client(null, Connection("wrong")).HelloAsync().Result.ErrorMessage);
         }
 
         [Fact]

@@ -47,6 +47,10 @@ namespace QuaviZo.Tests
             var record = Client().GetRecordAsync("R1001").Result.Value;
             Assert.Equal("F5", record.ParentRecId);
             Assert.Equal(new[] { "jdoe", "cwong" }, record.Owners.Select(x => x.Value));
+            Assert.Null(record.Managers);
+
+            Assert.Contains("Reference DOCID (Id) = R1002", RunHost("", "", "service", "UploadDocument", "run", NewFile("note.pdf", "note")));
+            Assert.Null(Client().GetRecordAsync("R1002").Result.Value.ParentRecId);
         }
     }
 }

@@ -18,6 +18,7 @@ namespace QuaviZo.Tests
     {
         protected readonly QuaviZoService Service;
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "quavizo-" + Guid.NewGuid().ToString("N"));
+        private PriraTor.Connectors.FentaRen.QuaviZo.Client.Connector _connector;
 
         protected StandIn()
         {
@@ -64,13 +65,14 @@ namespace QuaviZo.Tests
         }
 
         /// <summary>
-        /// The client that the desktop connector creates.
+        /// The client that the test's desktop connector, loaded once, creates.
         /// </summary>
         protected IQuaviZoClient Client(TextWriter output = null, string settings = null)
         {
-            var connector = new PriraTor.Connectors.FentaRen.QuaviZo.Client.Connector();
             var context = new ConsoleContext(new StringReader(""), output ?? TextWriter.Null);
-            ((PriraTor.Connectors.Sdk.Client.IConnector)connector).Load(context);
+            if (_connector == null)
+                ((PriraTor.Connectors.Sdk.Client.IConnector)(_connector = new PriraTor.Connectors.FentaRen.QuaviZo.Client.Connector())).Load(context);
+            var connector = _connector;
             var connection = new HostSettings(Values(settings ?? Connection()), "");
             connector.SettingDefinitions(context, connection);
             Assert.True(connector.CreateClient(context, connection, out var client));

@@ -142,18 +142,17 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
 
                 string folders = GetFieldValue(FIELD_NAME_FOLDERS, null)?.Trim();
                 // The separator must match the " || " used when a multi-select value is built in
-                // BrowseStaticFieldValue. An empty field gives a one-item list holding "", not an
-                // empty list.
-                Folders = folders.NonNull().Split(new [] { " || " }, StringSplitOptions.None).ToList();
+                // BrowseStaticFieldValue. An empty field gives an empty list.
+                Folders = folders.NonNull().Split(new [] { " || " }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 ContentType = GetFieldValue(FIELD_NAME_CONTENT_TYPE, null)?.Trim();
                 DocumentType = GetFieldValue(FIELD_NAME_DOCUMENT_TYPE, null)?.Trim();
 
                 string managers = GetFieldValue(FIELD_NAME_MANAGERS, null)?.Trim();
-                Managers = managers.NonNull().Split(new[] { " || " }, StringSplitOptions.None).ToList();
+                Managers = managers.NonNull().Split(new[] { " || " }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 string owners = GetFieldValue(FIELD_NAME_OWNERS, null)?.Trim();
-                Owners = owners.NonNull().Split(new[] { " || " }, StringSplitOptions.None).ToList();
+                Owners = owners.NonNull().Split(new[] { " || " }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 string receivedDateString = GetFieldValue(FIELD_NAME_RECEIVED_DATE, null)?.Trim();
                 // A date that fails to convert is swallowed and treated as absent.
@@ -223,8 +222,6 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                     Summary = Summary
                 };
 
-                // After Load these lists always hold at least one item, possibly "", so the guard
-                // only skips them when Load was never run.
                 if (Folders?.Any() == true)
                     metadata.Folders = Folders.Select(x => new Library.Models.Read.UploadFolderReference() { Value = x }).ToList();
 

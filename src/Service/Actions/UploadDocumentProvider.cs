@@ -215,10 +215,8 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions
                 UploadMode = upload_mode;
 
                 var folders = GetFieldValue(FIELD_NAME_FOLDERS, null)?.Trim();
-                // Split with StringSplitOptions.None never yields an empty list: a blank field
-                // gives one empty string, so LoadRecord always sends at least one folder entry,
-                // even if it is empty.
-                Folders = folders.NonNull().Split(new string[] { MULTIPLE_DELIMITER }, StringSplitOptions.None).ToList();
+                // A blank field gives an empty list, so LoadRecord sends no folder entry.
+                Folders = folders.NonNull().Split(new string[] { MULTIPLE_DELIMITER }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 ContentType = GetFieldValue(FIELD_NAME_CONTENT_TYPE, null)?.Trim();
 
@@ -227,10 +225,10 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions
                 var managers = GetFieldValue(FIELD_NAME_MANAGERS, null)?.Trim();
                 // Values in a multi-value field are separated by " || ", spaces included; for
                 // example "a || b" gives ["a", "b"], but "a||b" stays as one value.
-                Managers = managers.NonNull().Split(new string[] { MULTIPLE_DELIMITER }, StringSplitOptions.None).ToList();
+                Managers = managers.NonNull().Split(new string[] { MULTIPLE_DELIMITER }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 var owners = GetFieldValue(FIELD_NAME_OWNERS, null)?.Trim();
-                Owners = owners.NonNull().Split(new string[] { MULTIPLE_DELIMITER }, StringSplitOptions.None).ToList();
+                Owners = owners.NonNull().Split(new string[] { MULTIPLE_DELIMITER }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 var receivedDate = GetFieldValue(FIELD_NAME_RECEIVED_DATE, null)?.Trim();
 
@@ -295,8 +293,6 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions
                     Summary = this.Summary
                 };
 
-                // The Any check passes for any list from Load, since a split always yields at
-                // least one item.
                 if (this.Folders?.Any() == true)
                 {
                     result.Folders = this.Folders.Select(x => new Library.Models.Read.UploadFolderReference { Value = x }).ToList();
