@@ -71,11 +71,13 @@ namespace QuaviZo.Tests
         {
             var context = new ConsoleContext(new StringReader(""), output ?? TextWriter.Null);
             if (_connector == null)
-                ((PriraTor.Connectors.Sdk.Client.IConnector)(_connector = new PriraTor.Connectors.FentaRen.QuaviZo.Client.Connector())).Load(context);
-            var connector = _connector;
+            {
+                _connector = new PriraTor.Connectors.FentaRen.QuaviZo.Client.Connector();
+                ((PriraTor.Connectors.Sdk.Client.IConnector)_connector).Load(context);
+            }
             var connection = new HostSettings(Values(settings ?? Connection()), "");
-            connector.SettingDefinitions(context, connection);
-            Assert.True(connector.CreateClient(context, connection, out var client));
+            _connector.SettingDefinitions(context, connection);
+            Assert.True(_connector.CreateClient(context, connection, out var client));
             return client;
         }
     }
