@@ -245,7 +245,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client
             {
                 setting_definitions.AddTextSetting(SERVICE_URL, "Service URL", "Service URL for QuaviZo", Sdk::ConnectorTextBoxValidations.None, "", "", "");
                 
-                setting_definitions.AddTextSetting(Settings.CLIENT_ID, "Client ID", "Client ID of the OAuth application registered for Box", Sdk::ConnectorTextBoxValidations.None, "PriraTor", "", "");
+                setting_definitions.AddTextSetting(Settings.CLIENT_ID, "Client ID", "Client ID of the OAuth application registered for Box", Sdk::ConnectorTextBoxValidations.None, lib::QuaviZoConstants.CLIENT_ID, "", "");
                 setting_definitions.AddPasswordSetting(Settings.CLIENT_SECRET, "Client Secret", "Client Secret of the OAuth application registered for Box", "", "", "");
 
                 // Read-only, so the value can only be set through the browse handler.

@@ -8,8 +8,8 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
         public const string DOCUMENT_ID = "documentId";
 
         /// <summary>
-        /// Separator for multi-valued fields; the provider uses the same literal when splitting and
-        /// joining.
+        /// Separator for multi-valued fields; the desktop pickers join with it and the upload splits
+        /// on it.
         /// </summary>
         internal const string MULTIPLE_DELIMITER = " || ";
 

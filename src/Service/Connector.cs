@@ -69,7 +69,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Service
 			public static bool SettingDefinitions(IContext context, ISettings setting_definitions)
 			{
 				setting_definitions.AddTextSetting(SERVICE_URL, "Service URL", "Service URL for QuaviZo", TextBoxValidations.None, "");
-				setting_definitions.AddTextSetting(CLIENT_ID, "Client ID", "Client ID of the OAuth application registered for Box", TextBoxValidations.None, "PriraTor");
+				setting_definitions.AddTextSetting(CLIENT_ID, "Client ID", "Client ID of the OAuth application registered for Box", TextBoxValidations.None, QuaviZoConstants.CLIENT_ID);
 				setting_definitions.AddPasswordSetting(CLIENT_SECRET, "Client Secret", "Client Secret of the OAuth application registered for Box", "");
 				setting_definitions.AddTextSetting(USER_NAME, USER_NAME, "Username for QuaviZo", TextBoxValidations.None, "");
 

@@ -93,7 +93,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
 
                 // Several selections become one value joined by " || ", for example "u1 || u2"; a
                 // single pick gives just "u1".
-                var display_value = string.Join(" || ", selected_user_ids);
+                var display_value = string.Join(Library.QuaviZoConstants.MULTIPLE_DELIMITER, selected_user_ids);
 
                 context.LogDebugMessage(LogLevel.Finer, "Item returned = " + display_value);
 

@@ -143,16 +143,16 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                 string folders = GetFieldValue(FIELD_NAME_FOLDERS, null)?.Trim();
                 // The separator must match the " || " used when a multi-select value is built in
                 // BrowseStaticFieldValue. An empty field gives an empty list.
-                Folders = folders.NonNull().Split(new [] { " || " }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                Folders = folders.NonNull().Split(new [] { QuaviZoConstants.MULTIPLE_DELIMITER }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 ContentType = GetFieldValue(FIELD_NAME_CONTENT_TYPE, null)?.Trim();
                 DocumentType = GetFieldValue(FIELD_NAME_DOCUMENT_TYPE, null)?.Trim();
 
                 string managers = GetFieldValue(FIELD_NAME_MANAGERS, null)?.Trim();
-                Managers = managers.NonNull().Split(new[] { " || " }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                Managers = managers.NonNull().Split(new[] { QuaviZoConstants.MULTIPLE_DELIMITER }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 string owners = GetFieldValue(FIELD_NAME_OWNERS, null)?.Trim();
-                Owners = owners.NonNull().Split(new[] { " || " }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                Owners = owners.NonNull().Split(new[] { QuaviZoConstants.MULTIPLE_DELIMITER }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                 string receivedDateString = GetFieldValue(FIELD_NAME_RECEIVED_DATE, null)?.Trim();
                 // A date that fails to convert is swallowed and treated as absent.
@@ -353,7 +353,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                                 // Each picked index maps to an id through the parallel users_ids
                                 // list built from the same enumeration.
                                 var pickedUsers = picked.Select(x => users_ids[x]);
-                                field_value = string.Join(" || ", pickedUsers);
+                                field_value = string.Join(QuaviZoConstants.MULTIPLE_DELIMITER, pickedUsers);
                                 context.LogDebugMessage(LogLevel.Debug, "Item returned = " + field_value);
                                 return ActionResult.Success;
                             }
