@@ -15,8 +15,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Common
         /// </summary>
         public static UploadMode? PickUploadMode(Sdk::IContext context)
         {
-            var modes = (from m in Enum.GetValues(typeof(UploadMode)).Cast<UploadMode>() select m)
-                .ToList();
+            var modes = Enum.GetValues(typeof(UploadMode)).Cast<UploadMode>().ToList();
 
             var display_names = modes.Select(x => x.GetDisplayName()).ToList();
             // The list shows descriptions, not names, and indexes line up with modes because both
@@ -29,8 +28,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Common
                     display_descriptions, null, false, out selected_indexes) == Sdk::ActionResult.Success)
             {
                 // Only the first index is used, since multi-select is off.
-                var selected_index = selected_indexes.First();
-                return modes[selected_index];
+                return modes[selected_indexes.First()];
             }
 
             return null;

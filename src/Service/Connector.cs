@@ -22,9 +22,9 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Service
 		public void RegisterActions(IContext context, IConnectorActions actions)
 		{
 			// Register the action providers
-			actions.RegsiterType<PriraTor.Connectors.Sdk.Service.Actions.IDownload,  PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions.DocumentDownloadProvider>(() => new PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions.DocumentDownloadProvider(this));
-			actions.RegsiterType<PriraTor.Connectors.Sdk.Service.Actions.IBrowse,     PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions.DocumentAndFolderBrowseProvider>(() => new PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions.DocumentAndFolderBrowseProvider(this));
-			actions.RegsiterType<PriraTor.Connectors.Sdk.Service.Actions.IUpload,      PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions.UploadDocumentProvider>(() => new PriraTor.Connectors.FentaRen.QuaviZo.Service.Actions.UploadDocumentProvider(this));
+			actions.RegsiterType<PriraTor.Connectors.Sdk.Service.Actions.IDownload, DocumentDownloadProvider>(() => new DocumentDownloadProvider(this));
+			actions.RegsiterType<PriraTor.Connectors.Sdk.Service.Actions.IBrowse, DocumentAndFolderBrowseProvider>(() => new DocumentAndFolderBrowseProvider(this));
+			actions.RegsiterType<PriraTor.Connectors.Sdk.Service.Actions.IUpload, UploadDocumentProvider>(() => new UploadDocumentProvider(this));
 		}
 
 		public bool SettingDefinitions(IContext context, ISettings setting_definitions)
