@@ -1,6 +1,7 @@
 namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 {
     using System;
+    using System.Collections.Generic;
     using System.Threading.Tasks;
     
     using PriraTor.Connectors.Sdk.Core;
@@ -61,30 +62,30 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
         /// <summary>
         /// Optional arguments default to an empty query and a max_results of zero.
         /// </summary>
-        Task<ClientResult<System.Collections.Generic.List<User>>> SearchUsersAsync(string query = "", int max_results = 0);
+        Task<ClientResult<List<User>>> SearchUsersAsync(string query = "", int max_results = 0);
 
         Task<ClientResult<User>> GetUserAsync(string user_id);
 
         Task<ClientResult<User>> GetUserByEmailAsync(string email_address);
 
-        Task<ClientResult<System.Collections.Generic.List<Group>>> GetGroupsAsync(string query = "", int max_results = 0);
+        Task<ClientResult<List<Group>>> GetGroupsAsync(string query = "", int max_results = 0);
 
-        Task<ClientResult<System.Collections.Generic.List<string>>> GetGroupsMembersEmailsAsync(string group_id);
+        Task<ClientResult<List<string>>> GetGroupsMembersEmailsAsync(string group_id);
 
-        Task<ClientResult<System.Collections.Generic.List<Role>>> GetRolesAsync(string query = "", int max_results = 0);
+        Task<ClientResult<List<Role>>> GetRolesAsync(string query = "", int max_results = 0);
 
         Task<ClientResult<Role>> GetRoleByIdAsync(string role_id);
 
-        Task<ClientResult<System.Collections.Generic.List<Security>>> GetSecuritiesAsync(string query, string role_filter = "", int max_results = 0);
+        Task<ClientResult<List<Security>>> GetSecuritiesAsync(string query, string role_filter = "", int max_results = 0);
 
-        Task<ClientResult<System.Collections.Generic.List<Parameter>>> GetParametersAsync(string group_code="", string param_code="", string search_desc="", int max_results = 0);
+        Task<ClientResult<List<Parameter>>> GetParametersAsync(string group_code="", string param_code="", string search_desc="", int max_results = 0);
         #endregion
 
         #region Dictionaries
 
         Task<ClientResult<QuaviZoDictionary>> GetDocumentTypesAsync();
 
-        Task<ClientResult<System.Collections.Generic.List<string>>> GetSummariesAsync();
+        Task<ClientResult<List<string>>> GetSummariesAsync();
 
         Task<ClientResult<QuaviZoDictionary>> GetDocumentStatusesAsync();
 
@@ -94,34 +95,34 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
 
         #region Folder Actions
 
-        Task<ClientResult<System.Collections.Generic.List<Folder>>> SearchFoldersAsync(string search_term = "", bool active_only = true, int max_results = 0);
+        Task<ClientResult<List<Folder>>> SearchFoldersAsync(string search_term = "", bool active_only = true, int max_results = 0);
 
-        Task<ClientResult<System.Collections.Generic.List<Folder>>> GetFoldersAsync(string parent_id = "");
+        Task<ClientResult<List<Folder>>> GetFoldersAsync(string parent_id = "");
 
         Task<ClientResult<Folder>> GetFolderAsync(string folder_id);
 
         /// <summary>
         /// The browsing_files flag defaults to true.
         /// </summary>
-        Task<ClientResult<System.Collections.Generic.List<IFolderChildren>>> GetFolderChildrenAsync(string folder_id, bool browsing_files = true);
+        Task<ClientResult<List<IFolderChildren>>> GetFolderChildrenAsync(string folder_id, bool browsing_files = true);
 
-        Task<ClientResult<System.Collections.Generic.List<Folder>>> GetUserFavouriteFoldersAsync(string folder_number = "", string folder_name = "", string keywords = "", int max_results = 0);
+        Task<ClientResult<List<Folder>>> GetUserFavouriteFoldersAsync(string folder_number = "", string folder_name = "", string keywords = "", int max_results = 0);
 
-        Task<ClientResult<System.Collections.Generic.List<Folder>>> SearchUserFavouriteFoldersAsync(string search_term = "", int max_results = 0);
+        Task<ClientResult<List<Folder>>> SearchUserFavouriteFoldersAsync(string search_term = "", int max_results = 0);
 
-        Task<ClientResult<System.Collections.Generic.List<Folder>>> SearchFoldersByKeywordsAsync(string keywords = "");
+        Task<ClientResult<List<Folder>>> SearchFoldersByKeywordsAsync(string keywords = "");
 
         #endregion
 
         #region Record Actions
 
-        Task<ClientResult<System.Collections.Generic.List<Record>>> SearchRecordsAsync(string search_term = "", int max_results = 0);
+        Task<ClientResult<List<Record>>> SearchRecordsAsync(string search_term = "", int max_results = 0);
 
-        Task<ClientResult<System.Collections.Generic.List<IFolderChildren>>> SearchRecordsOrDocumentsAsync(string search_term = "", int max_results = 0);
+        Task<ClientResult<List<IFolderChildren>>> SearchRecordsOrDocumentsAsync(string search_term = "", int max_results = 0);
 
         Task<ClientResult<Record>> GetRecordAsync(string record_id);
 
-        Task<ClientResult<System.Collections.Generic.List<Attachment>>> GetAttachmentsAsync(string record_id);
+        Task<ClientResult<List<Attachment>>> GetAttachmentsAsync(string record_id);
 
         #endregion
 
@@ -141,7 +142,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Library
         /// Wildcards choose which files in the folder are downloaded and which are deleted, and the
         /// file count limit caps how many are fetched.
         /// </summary>
-        Task<ClientResult<System.Collections.Generic.IList<string>>> DownloadFilesAsync(
+        Task<ClientResult<IList<string>>> DownloadFilesAsync(
             string folder_id, string download_matching_wildcards, string delete_matching_wildcards, string output_directory, int file_count_limit);
 
         /// <summary>
