@@ -31,11 +31,11 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                 return ActionResult.Error;
             }
 
-            var dictionary = dictionaryResult.Value.Keys.ToList();
+            var keys = dictionaryResult.Value.Keys.ToList();
 
             // Cleared first so that a repeat call does not append duplicates.
             display_values.Clear();
-            display_values.AddRange(dictionary);
+            display_values.AddRange(keys);
 
             return ActionResult.Success;
         }
@@ -49,7 +49,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                 return ActionResult.Error;
             }
 
-            var dictionary = dictionaryResult.Value.Keys.ToList();
+            var keys = dictionaryResult.Value.Keys.ToList();
             var dictionaryNames = dictionaryResult.Value.Values.ToList();
 
             IEnumerable<int> chosenIndexes;
@@ -58,7 +58,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
             {
                 // Keys and Values come from the same dictionary unchanged, so an index in the
                 // names list lines up with the matching key.
-                var chosenValue = dictionary[chosenIndexes.First()];
+                var chosenValue = keys[chosenIndexes.First()];
                 context.LogDebugMessage(LogLevel.Debug, $"Item returned = {chosenValue}");
                 display_values.Clear();
                 display_values.Add(chosenValue);

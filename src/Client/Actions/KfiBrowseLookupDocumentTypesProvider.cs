@@ -30,11 +30,11 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                 return ActionResult.Error;
             }
             
-            var dictionary = dictionaryResult.Value.Keys.ToList();
+            var keys = dictionaryResult.Value.Keys.ToList();
 
             // Cleared before filling so that repeated lookups do not pile up entries.
             display_values.Clear();
-            display_values.AddRange(dictionary);
+            display_values.AddRange(keys);
 
             return ActionResult.Success;
         }
@@ -48,7 +48,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                 return ActionResult.Error;
             }
 
-            var dictionary = dictionaryResult.Value.Keys.ToList();
+            var keys = dictionaryResult.Value.Keys.ToList();
             var dictionaryNames = dictionaryResult.Value.Values.ToList();
 
             IEnumerable<int> chosenIndexes;
@@ -57,7 +57,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
             {
                 // The index into the names list is mapped back to the key at the same position;
                 // both lists come from one dictionary instance.
-                var chosenValue = dictionary[chosenIndexes.First()];
+                var chosenValue = keys[chosenIndexes.First()];
                 context.LogDebugMessage(LogLevel.Debug, $"Item returned = {chosenValue}");
                 display_values.Clear();
                 display_values.Add(chosenValue);

@@ -29,11 +29,11 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                 return ActionResult.Error;
             }
 
-            var dictionary = dictionaryResult.Value.Keys.ToList();
+            var keys = dictionaryResult.Value.Keys.ToList();
 
             // Clearing first means the list holds only the latest fetch.
             display_values.Clear();
-            display_values.AddRange(dictionary);
+            display_values.AddRange(keys);
 
             return ActionResult.Success;
         }
@@ -47,7 +47,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
                 return ActionResult.Error;
             }
 
-            var dictionary = dictionaryResult.Value.Keys.ToList();
+            var keys = dictionaryResult.Value.Keys.ToList();
             var dictionaryNames = dictionaryResult.Value.Values.ToList();
 
             IEnumerable<int> chosenIndexes;
@@ -55,7 +55,7 @@ namespace PriraTor.Connectors.FentaRen.QuaviZo.Client.Actions
             if (context.FormTools.ShowChooseFromListForm("Choose Document Status", "", dictionaryNames, null, false, out chosenIndexes, null, context.OwnerWindow) == ActionResult.Success)
             {
                 // The same position in Keys gives the status key for the chosen display name.
-                var chosenValue = dictionary[chosenIndexes.First()];
+                var chosenValue = keys[chosenIndexes.First()];
                 context.LogDebugMessage(LogLevel.Debug, $"Item returned = {chosenValue}");
                 display_values.Clear();
                 display_values.Add(chosenValue);
