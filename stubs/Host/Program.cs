@@ -213,7 +213,7 @@ namespace Host
         /// Signs the connection's user in as the service does before it calls the connector, and
         /// keeps the tokens in the client authorisation; it stays empty when the sign-in fails.
         /// </summary>
-        private static ClientAuthorisation SignIn(HostSettings connection, TextWriter output)
+        public static ClientAuthorisation SignIn(HostSettings connection, TextWriter output)
         {
             var authorisation = new ClientAuthorisation();
             try

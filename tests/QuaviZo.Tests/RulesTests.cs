@@ -11,7 +11,6 @@ using PriraTor.Connectors.FentaRen.QuaviZo.Library.Models.Read;
 using PriraTor.Connectors.FentaRen.QuaviZo.UI;
 using PriraTor.Connectors.FentaRen.QuaviZo.Utils.Extensions;
 using PriraTor.Connectors.Sdk.Client;
-using PriraTor.Connectors.Sdk.OAuth;
 using PriraTor.Connectors.Sdk.Service.Authorisation;
 using PriraTor.Connectors.Sdk.UI.BrowseWindow;
 using QuaviZoServer;
@@ -125,10 +124,7 @@ namespace QuaviZo.Tests
         [Fact]
         public void Expired_service_token_is_refreshed_and_no_sign_in_is_refused()
         {
-            var url = new Uri(Service.Url);
-            var provider = AuthorizationProviderFactory.Create(GrantTypes.AuthorisationCodeClientWithPKCE, new AuthorizationServer(new Uri(url, "oauth/authorize"), new Uri(url, "oauth/token")));
-            var authorisation = new ClientAuthorisation();
-            new ServiceTokenStore(authorisation).SaveToken(provider.RequestTokenAsync(new OAuthClient { ClientId = "PriraTor", ClientSecret = "quavizo-secret", Username = "jdoe" }).Result);
+            var authorisation = Host.Program.SignIn(new Host.HostSettings(Values(Connection() + "ClientId=PriraTor\n"), ""), TextWriter.Null);
             var signed_in_token = authorisation.AccessToken;
             authorisation.ExpiresAt = DateTime.UtcNow.AddMinutes(-1);
 
