@@ -43,9 +43,7 @@ namespace Host
                 return 2;
             }
 
-            var values = File.ReadAllLines(args[0])
-                .Where(x => x.Contains("=") && !x.TrimStart().StartsWith("#"))
-                .ToDictionary(x => x.Substring(0, x.IndexOf('=')).Trim(), x => x.Substring(x.IndexOf('=') + 1).Trim());
+            var values = ReadSettings(File.ReadAllLines(args[0]));
             var context = new ConsoleContext(input, output);
             try
             {
@@ -58,6 +56,16 @@ namespace Host
                 output.WriteLine("Host error: " + ex.Message);
                 return 1;
             }
+        }
+
+        /// <summary>
+        /// The NAME=VALUE lines of a settings file; lines starting with # are comments.
+        /// </summary>
+        public static Dictionary<string, string> ReadSettings(IEnumerable<string> lines)
+        {
+            return lines
+                .Where(x => x.Contains("=") && !x.TrimStart().StartsWith("#"))
+                .ToDictionary(x => x.Substring(0, x.IndexOf('=')).Trim(), x => x.Substring(x.IndexOf('=') + 1).Trim());
         }
 
         private static object CreateConnector(Type connector_interface)

@@ -61,7 +61,7 @@ namespace QuaviZo.Tests
 
         protected static Dictionary<string, string> Values(string settings)
         {
-            return settings.Split('\n').Where(x => x.Contains("=")).ToDictionary(x => x.Split('=')[0], x => x.Substring(x.IndexOf('=') + 1));
+            return Host.Program.ReadSettings(settings.Split('\n'));
         }
 
         /// <summary>
